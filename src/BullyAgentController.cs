@@ -192,7 +192,7 @@ public class BullyAgentController : MonoBehaviour
 		if (m_canAttack && m_targetsHit < m_targetQuota && m_target == null)
 		{
 			// find closest potential target and start attacking
-			List <ChildAgentController> childAgents;
+			ChildAgentController[] childAgents;
 			childAgents = GameController.instance.childAgents;
 			foreach (ChildAgentController child in childAgents)
 			{
@@ -232,7 +232,7 @@ public class BullyAgentController : MonoBehaviour
 			if (m_destination == m_exitPoint && Vector3.Distance (m_exitPoint, transform.position) <= 1.5f)
 			{
 				// confirmed that agent reached exit point and not a street destination point
-				if (GameController.CurrentState == GameController.GameState.MainMenu && GameController.CurrentTutorialState == GameController.TutorialState.BullyAndChildRunOff || GameController.CurrentState != GameController.GameState.MainMenu)
+				if (GameController.CurrentState == GameController.GameState.Tutorial && GameController.CurrentTutorialState == GameController.TutorialState.BullyAndChildRunOff || GameController.CurrentState != GameController.GameState.Tutorial)
 				{
 					gameObject.SetActive (false);
 				}

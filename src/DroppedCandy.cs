@@ -169,7 +169,7 @@ public class DroppedCandy : MonoBehaviour
 	/// With destroy it is pooled on arrival; otherwise it is thrown back out. Collisions stay off
 	/// for the whole flight.
 	/// </summary>
-	public void FlyTo( GameObject endPoint, bool destroy )
+	public void FlyTo( GameObject endPoint, bool destroy = true )
 	{
         GetComponent<Rigidbody>().isKinematic = true;
         GetComponent<Rigidbody>().velocity = Vector3.zero;

@@ -199,13 +199,15 @@ public class HouseController : MonoBehaviour {
 
     #region UpdateStateHandOut
     private void UpdateStateHandOut() {
-        // The timer is counted down and reset but never tested, so one candy drops every frame
-        // rather than every dropSpeed seconds.
+        // One candy drops each time the timer runs out, so a handout falls one candy per
+        // dropSpeed seconds.
         m_dropTimer -= Time.deltaTime;
 
         if (candyToDrop > 0) {
-            DropCandy();
-            m_dropTimer = dropSpeed;
+            if (m_dropTimer <= 0f) {
+                DropCandy();
+                m_dropTimer = dropSpeed;
+            }
         } else {
             m_trickOrTreatState = TrickOrTreatState.PostHandOut;
         }

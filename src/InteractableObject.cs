@@ -38,6 +38,7 @@ public class InteractableObject : MonoBehaviour {
 		{
 			GameObject projectorContainer = GameObject.Find( "ProjectorContainer" ) ?? new GameObject( "ProjectorContainer" ); 
 			s_projectorContainer = projectorContainer.transform;
+			s_projectorObjPool = new List<GameObject>();
 			s_projectorContainer.transform.position = Vector3.zero;
 		}
 		

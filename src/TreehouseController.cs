@@ -109,7 +109,7 @@ public class TreehouseController : MonoBehaviour
         // The timer only advances on the street or at the tutorial's treehouse-wait step, so time
         // spent trading does not count.
         if ( GameController.CurrentState != GameController.GameState.Street &&
-            (GameController.CurrentState != GameController.GameState.Tut3 || GameController.CurrentTutorialState != GameController.TutorialState.WaitForTreehouseUpdate))
+            (GameController.CurrentState != GameController.GameState.Tutorial || GameController.CurrentTutorialState != GameController.TutorialState.WaitForTreehouseUpdate))
         {
             return;
         }
@@ -167,7 +167,7 @@ public class TreehouseController : MonoBehaviour
         AudioManager.PlayOneShot(m_audioSource, m_pricesUpdatedClip, 0.2f);
 
         // post trade tutorial
-        if (GameController.CurrentState == GameController.GameState.Tut3 && GameController.CurrentTutorialState == GameController.TutorialState.WaitForTreehouseUpdate)
+        if (GameController.CurrentState == GameController.GameState.Tutorial && GameController.CurrentTutorialState == GameController.TutorialState.WaitForTreehouseUpdate)
         {
             GameController.SetTutorialState(GameController.TutorialState.PostTradeWalkOff);
         }

@@ -73,7 +73,7 @@ public static class Scenes
 		moon.bellClip = Clip("Bell");
 
 		// The player starts a few steps before the gate the tutorial walks it to, (60, 0.1, -3.71).
-		GameObject playerObject = Character("Player", new Vector3(57, 0, -3.71f), 0.75f, false);
+		GameObject playerObject = Character("Player", new Vector3(57, 0, -3.71f), 0.75f);
 		playerObject.tag = "Player";
 		Anchors(playerObject);
 		PlayerController player = playerObject.AddComponent<PlayerController>();
@@ -127,7 +127,7 @@ public static class Scenes
 		}
 
 		// The tutorial child: shows the way to the house, trades and is bullied.
-		GameObject guideObject = Character("TutorialChild", new Vector3(68, 0, -1), 3, true);
+		GameObject guideObject = Character("TutorialChild", new Vector3(68, 0, -1), 3);
 		Anchors(guideObject);
 		TutorialAgentController guide = guideObject.AddComponent<TutorialAgentController>();
 		guide.normalMoveSpeed = 2;
@@ -150,7 +150,7 @@ public static class Scenes
 		ChildAgentController[] children = new ChildAgentController[5];
 		for (int i = 0; i < children.Length; i++)
 		{
-			GameObject childObject = Character("Child" + i, new Vector3(-10 - 3 * i, 0, -20), 3, true);
+			GameObject childObject = Character("Child" + i, new Vector3(-10 - 3 * i, 0, -20), 3);
 			childObject.tag = "ChildNPC";
 			Anchors(childObject);
 			childObject.AddComponent<InteractableObject>().interactableType = InteractableObjectType.Child;
@@ -176,7 +176,7 @@ public static class Scenes
 		BullyAgentController[] bullies = new BullyAgentController[3];
 		for (int i = 0; i < bullies.Length; i++)
 		{
-			GameObject bullyObject = Character("Bully" + i, new Vector3(-10 - 3 * i, 0, -25), 0, true);
+			GameObject bullyObject = Character("Bully" + i, new Vector3(-10 - 3 * i, 0, -25), 0);
 			BullyAgentController bully = bullyObject.AddComponent<BullyAgentController>();
 			bully.m_hitClip = Clip("Hit");
 			bully.m_laughClip = Clip("Laugh");
@@ -335,17 +335,17 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// A character's body: a kinematic rigidbody, a solid body (on a child object when bodyOnRoot is
-	/// false, so that the root holds one collider), a trigger of the given radius (none for 0), a nav
-	/// agent, an animator and an audio source.
+	/// A character's body: a kinematic rigidbody, a solid body on a child object (so that the root
+	/// holds one collider and a door counts the character once), a trigger of the given radius (none
+	/// for 0), a nav agent, an animator and an audio source.
 	/// </summary>
-	private static GameObject Character(string name, Vector3 position, float triggerRadius, bool bodyOnRoot)
+	private static GameObject Character(string name, Vector3 position, float triggerRadius)
 	{
 		GameObject character = Make(name, null, position);
 		Rigidbody body = character.AddComponent<Rigidbody>();
 		body.isKinematic = true;
 		body.useGravity = false;
-		Box(bodyOnRoot ? character : Make("Body", character.transform), new Vector3(0, 0.9f, 0), new Vector3(0.6f, 1.8f, 0.6f), false);
+		Box(Make("Body", character.transform), new Vector3(0, 0.9f, 0), new Vector3(0.6f, 1.8f, 0.6f), false);
 		if (triggerRadius > 0)
 		{
 			Sphere(character, new Vector3(0, 0.5f, 0), triggerRadius, true);

@@ -332,7 +332,7 @@ namespace UnityEngine
 
 		private static bool Serialized(FieldInfo f)
 		{
-			if ((!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.IsNotSerialized || f.IsInitOnly)
+			if ((!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || (f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly)
 				return false;
 			Type type = f.FieldType;
 			if (type.IsArray)

@@ -361,11 +361,18 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>
+		/// To the collider's object and, where it differs, to its rigidbody's object, as in Unity.
+		/// </summary>
 		private static void Send(Collider target, string message, object argument)
 		{
 			if (target.m_destroyed || !target.m_gameObject.IsActiveInHierarchy)
 				return;
-			foreach (Component c in target.m_gameObject.m_components.ToArray())
+			Rigidbody rb = target.attachedRigidbody;
+			List<Component> receivers = new List<Component>(target.m_gameObject.m_components);
+			if (rb != null && rb.m_gameObject != target.m_gameObject)
+				receivers.AddRange(rb.m_gameObject.m_components);
+			foreach (Component c in receivers)
 			{
 				if (c is MonoBehaviour mb && !mb.m_destroyed && mb.m_awoken)
 					Engine.Call(mb, message, true, argument);

@@ -102,7 +102,9 @@ public static class Scenes
 		follow.objectToFollow = playerObject;
 		follow.yPadding = 5;
 		follow.zPadding = -8;
-		Camera bullyCamera = Make("BullyCamera", street, new Vector3(35, 5, -11.85f)).AddComponent<Camera>();
+		// The bully camera eases to each wave's spawn point and must get there before the bully's
+		// 2.5 s idle ends, so the spawn points (the tutorial's too) lie within about 14 units of it.
+		Camera bullyCamera = Make("BullyCamera", street, new Vector3(65, 5, -11.85f)).AddComponent<Camera>();
 		Transform tradeLevel = Make("TradeLevel", levels).transform;
 		Transform stashLevel = Make("StashLevel", levels).transform;
 		Transform background = Make("Background", levels).transform;
@@ -191,7 +193,7 @@ public static class Scenes
 		game.childAgents = children;
 		game.bullies = bullies;
 		game.bullyCamera = bullyCamera;
-		game.bullySpawnPoints = new GameObject[] { Make("BullySpawnWest", null, new Vector3(-8, 0, 1.5f)), Make("BullySpawnEast", null, new Vector3(80, 0, 1.5f)) };
+		game.bullySpawnPoints = new GameObject[] { Make("BullySpawnWest", null, new Vector3(60, 0, 1.5f)), Make("BullySpawnEast", null, new Vector3(70, 0, 1.5f)) };
 		game.m_streetMusicSource = game.gameObject.AddComponent<AudioSource>();
 		game.m_transitionalMusicSource = game.gameObject.AddComponent<AudioSource>();
 		game.m_streetBackgroundMusic = Clip("StreetMusic");
@@ -208,7 +210,7 @@ public static class Scenes
 		game.m_tutorial_tradeButtonPressIndicator.SetActive(false);
 		game.m_tutorial_stashButtonPressIndicator = Make("StashButtonPressIndicator", null, new Vector3(67, 2.5f, -4));
 		game.m_tutorial_stashButtonPressIndicator.SetActive(false);
-		game.m_tutorial_bullySpawnPoint = Make("TutorialBullySpawnPoint", null, new Vector3(74, 0, 1.5f));
+		game.m_tutorial_bullySpawnPoint = Make("TutorialBullySpawnPoint", null, new Vector3(70, 0, 1.5f));
 		game.m_tutorial_childWalkOffPoint = Make("ChildWalkOffPoint", null, new Vector3(64, 0, -1));
 		game.m_tutorial_stashToUse = tutorialStash;
 

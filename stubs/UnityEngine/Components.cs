@@ -76,6 +76,7 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
+		public bool playOnAwake = true;
 		public float volume = 1f;
 		public bool loop;
 		public float spatialBlend;

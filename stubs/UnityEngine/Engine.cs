@@ -151,6 +151,15 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + name + " has no receiver!");
 		}
 
+		/// <summary>
+		/// An audio source set to play on awake starts its clip when its object becomes active.
+		/// </summary>
+		private static void PlayOnAwake(Component c)
+		{
+			if (c is AudioSource source && source.playOnAwake && source.m_enabled)
+				source.Play();
+		}
+
 		private static void Wake(MonoBehaviour mb)
 		{
 			if (!mb.m_awoken)
@@ -171,6 +180,8 @@ namespace UnityEngine
 				return;
 			foreach (Component c in go.m_components.ToArray())
 			{
+				if (active)
+					PlayOnAwake(c);
 				if (!(c is MonoBehaviour mb) || mb.m_destroyed)
 					continue;
 				if (active)
@@ -467,6 +478,7 @@ namespace UnityEngine
 					continue;
 				foreach (Component c in go.m_components.ToArray())
 				{
+					PlayOnAwake(c);
 					if (c is MonoBehaviour mb && !mb.m_destroyed && !mb.m_awoken && go.IsActiveInHierarchy)
 						Wake(mb);
 				}

@@ -106,8 +106,6 @@ namespace UnityEngine
 
 		public float GetFloat(string name) { return m_floats.TryGetValue(name, out float v) ? v : 0f; }
 
-		public bool GetBool(string name) { return m_bools.TryGetValue(name, out bool v) && v; }
-
 		public void SetFloat(string name, float value) { m_floats[name] = value; }
 
 		/// <summary>

@@ -322,7 +322,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Scripts copy their serialized fields (public or [SerializeField]); engine components
+		/// Scripts copy their serialized (public) fields; engine components
 		/// copy their whole state. References into the cloned hierarchy point at the copies.
 		/// </summary>
 		private static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
@@ -343,7 +343,7 @@ namespace UnityEngine
 
 		private static bool Serialized(FieldInfo f)
 		{
-			if ((!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || (f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly)
+			if (!f.IsPublic || (f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly)
 				return false;
 			Type type = f.FieldType;
 			if (type.IsArray)

@@ -104,7 +104,6 @@ namespace UnityEngine
 		public string tag { get { CheckAlive(); return m_tag; } set { CheckAlive(); m_tag = value; } }
 		public int layer { get { CheckAlive(); return m_layer; } set { CheckAlive(); m_layer = value; } }
 		public bool activeSelf { get { CheckAlive(); return m_activeSelf; } }
-		public bool activeInHierarchy { get { CheckAlive(); return IsActiveInHierarchy; } }
 
 		internal bool IsActiveInHierarchy
 		{
@@ -298,8 +297,6 @@ namespace UnityEngine
 
 		private static float Div(float a, float b) { return b == 0f ? a : a / b; }
 
-		public int childCount { get { return m_children.Count; } }
-
 		public Vector3 localPosition { get { CheckAlive(); return m_localPosition; } set { CheckAlive(); m_localPosition = value; } }
 		public Vector3 localScale { get { CheckAlive(); return m_localScale; } set { CheckAlive(); m_localScale = value; } }
 
@@ -356,7 +353,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
 
 		public Vector3 TransformPoint(Vector3 point)
@@ -372,14 +368,12 @@ namespace UnityEngine
 			return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
 		}
 
-		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
-
 		/// <summary>
 		/// Moves in local space by default: the vector is turned by this transform's rotation.
 		/// </summary>
 		public void Translate(Vector3 translation, Space relativeTo = Space.Self)
 		{
-			position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
+			position += relativeTo == Space.Self ? rotation * translation : translation;
 		}
 
 		public void LookAt(Vector3 worldPosition)
@@ -388,8 +382,6 @@ namespace UnityEngine
 			if (dir.sqrMagnitude > 1e-10f)
 				rotation = Quaternion.LookRotation(dir);
 		}
-
-		public void LookAt(Transform target) { LookAt(target.position); }
 
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
 		{
@@ -435,9 +427,6 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public class HideInInspector : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public class SerializeField : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public class RequireComponent : Attribute { public RequireComponent(Type type) { } }

@@ -38,14 +38,6 @@ public class JobTests
 		}
 	}
 
-	/// <summary>
-	/// Candy dropped at a point, as a house or a bullied character drops it.
-	/// </summary>
-	private static void Drop(CandyType type, Vector3 at)
-	{
-		DroppedCandy.Spawn(type, at).Initialize(type);
-	}
-
 	private static PlayerController Player { get { return PlayerController.Instance; } }
 
 	private static Dictionary<CandyType, int> Bag { get { return PlayerController.Instance.candyManager.candies; } }
@@ -180,9 +172,9 @@ public class JobTests
 	{
 		Play.Street();
 		Vector3 ahead = Player.transform.position + new Vector3(0, 0.3f, 1.5f);
-		Drop(CandyType.Jawbreaker, ahead);
-		Drop(CandyType.ChocolateBar, ahead);
-		Drop(CandyType.ChocolateBar, ahead);
+		Play.Drop(CandyType.Jawbreaker, ahead);
+		Play.Drop(CandyType.ChocolateBar, ahead);
+		Play.Drop(CandyType.ChocolateBar, ahead);
 		Runner.Frames(0.5f);
 		Play.Set(Player, "m_sugarLevel", 13.9f);
 		Runner.Press(0.5f, KeyCode.W);
@@ -196,7 +188,7 @@ public class JobTests
 		Assert.True(Player.vomitObject.GetComponent<ParticleSystem>().isPlaying);
 
 		Bag[CandyType.Lollipop] = 24;
-		Drop(CandyType.Snake, Player.transform.position + Vector3.up * 0.5f);
+		Play.Drop(CandyType.Snake);
 		Runner.Frames(1);
 		Assert.Equal(0, Bag[CandyType.Snake]);
 		Assert.Equal(25, Player.candyManager.BagCount());
@@ -447,7 +439,7 @@ public class JobTests
 		Assert.Contains(circles, c => c.transform.position == door.position + new Vector3(0, 2, 0));
 
 		Heart heart = Play.Get<Heart>(Player, "m_heartDisplay");
-		Drop(CandyType.ChocolateBar, Player.transform.position + Vector3.up * 0.5f);
+		Play.Drop(CandyType.ChocolateBar);
 		Runner.Frames(0.1f);
 		Assert.True(heart.GetComponent<Renderer>().enabled);
 		Assert.True(Player.m_consumeDisplay.activeSelf);

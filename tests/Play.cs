@@ -30,6 +30,17 @@ public static class Play
 	}
 
 	/// <summary>
+	/// Candy dropped at a point (just above the player when none is given), as a house or a
+	/// bullied character drops it.
+	/// </summary>
+	public static DroppedCandy Drop(CandyType type, Vector3? at = null)
+	{
+		DroppedCandy candy = DroppedCandy.Spawn(type, at ?? PlayerController.Instance.transform.position + Vector3.up * 0.5f);
+		candy.Initialize(type);
+		return candy;
+	}
+
+	/// <summary>
 	/// A script's private field.
 	/// </summary>
 	public static T Get<T>(object target, string field)

@@ -41,16 +41,6 @@ public class RuleTests
 	}
 
 	/// <summary>
-	/// Candy dropped just above the player.
-	/// </summary>
-	private static DroppedCandy Drop(CandyType type)
-	{
-		DroppedCandy candy = DroppedCandy.Spawn(type, PlayerController.Instance.transform.position + Vector3.up * 0.5f);
-		candy.Initialize(type);
-		return candy;
-	}
-
-	/// <summary>
 	/// On the street, opens the trade table with the first spawned child, whose favourite is given,
 	/// after the prices and the bags (in CandyType order) are set; returns once the child's opening
 	/// offer is made.
@@ -103,10 +93,10 @@ public class RuleTests
 		player.transform.position = new Vector3(85, 0, -10);
 		Fill(player.candyManager, 0, 24, 0, 0, 0);
 
-		DroppedCandy kept = Drop(CandyType.Lollipop);
+		DroppedCandy kept = Play.Drop(CandyType.Lollipop);
 		Runner.Frames(0.1f);
-		DroppedCandy thrown = Drop(CandyType.Lollipop);
-		DroppedCandy favourite = Drop(CandyType.ChocolateBar);
+		DroppedCandy thrown = Play.Drop(CandyType.Lollipop);
+		DroppedCandy favourite = Play.Drop(CandyType.ChocolateBar);
 		Runner.Frames(2.5f);
 
 		Assert.Equal(new[] { 0, 24, 1, 0, 0 }, Counts(player.candyManager));

@@ -6,7 +6,8 @@ namespace UnityEngine
 {
 	/// <summary>
 	/// While enabled, not stopped and with a destination, walks straight there at its speed,
-	/// facing its way.
+	/// facing its way. It keeps to its own height, as Unity's agent keeps to the navmesh: the
+	/// destination is taken at the agent's y.
 	/// </summary>
 	public class NavMeshAgent : Behaviour
 	{
@@ -21,7 +22,7 @@ namespace UnityEngine
 
 		public Vector3 destination
 		{
-			get { return m_hasPath ? m_destination : transform.position; }
+			get { return m_hasPath ? new Vector3(m_destination.x, transform.position.y, m_destination.z) : transform.position; }
 			set { SetDestination(value); }
 		}
 
@@ -36,7 +37,7 @@ namespace UnityEngine
 
 		public void Resume() { m_stopped = false; }
 
-		public float remainingDistance { get { return m_hasPath ? Vector3.Distance(transform.position, m_destination) : 0f; } }
+		public float remainingDistance { get { return Vector3.Distance(transform.position, destination); } }
 
 		public Vector3 desiredVelocity { get { return m_velocity; } }
 
@@ -45,14 +46,12 @@ namespace UnityEngine
 			m_velocity = Vector3.zero;
 			if (m_destroyed || !m_enabled || m_stopped || !m_hasPath || !m_gameObject.IsActiveInHierarchy)
 				return;
-			Vector3 toGo = m_destination - transform.position;
+			Vector3 toGo = destination - transform.position;
 			if (toGo.sqrMagnitude < 1e-10f)
 				return;
 			m_velocity = toGo.normalized * speed;
-			transform.position = Vector3.MoveTowards(transform.position, m_destination, speed * dt);
-			Vector3 flat = new Vector3(toGo.x, 0f, toGo.z);
-			if (flat.sqrMagnitude > 1e-10f)
-				transform.rotation = Quaternion.LookRotation(flat);
+			transform.position = Vector3.MoveTowards(transform.position, destination, speed * dt);
+			transform.rotation = Quaternion.LookRotation(toGo);
 		}
 	}
 

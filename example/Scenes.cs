@@ -122,6 +122,12 @@ public static class Scenes
 		Stash("Stash", new Vector3(38, 0, 3), false);
 		GameObject tutorialStash = Stash("TutorialStash", new Vector3(67, 0, -4), true);
 
+		// A rock on the street, out of reach of every door, stash, spawn point and the trade meetup point.
+		GameObject rock = Make("Rock", null, new Vector3(32, 0, -4));
+		Sphere(rock, new Vector3(0, 0.3f, 0), 0.3f, false);
+		rock.AddComponent<InteractableObject>().interactableType = InteractableObjectType.Rock;
+		rock.AddComponent<Rock>();
+
 		float[] spawnX = { 2, 26, 50 };
 		foreach (float x in spawnX)
 		{

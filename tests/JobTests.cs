@@ -499,11 +499,8 @@ public class JobTests
 	public void Rock_InteractingRemovesIt()
 	{
 		Play.Street();
-		GameObject rock = new GameObject("Rock");
-		rock.transform.position = Player.transform.position + new Vector3(1, 0, 0);
-		rock.AddComponent<SphereCollider>().radius = 0.3f;
-		rock.AddComponent<InteractableObject>().interactableType = InteractableObjectType.Rock;
-		rock.AddComponent<Rock>();
+		GameObject rock = GameObject.Find("Rock");
+		Player.transform.position = rock.transform.position + new Vector3(1, 0, 0);
 		Runner.Line("Space");
 		Assert.True(rock == null);
 	}

@@ -54,6 +54,9 @@ public class InteractableObject : MonoBehaviour {
 		}
 		
 		GameObject projectedCircleInstance = GameObject.Instantiate( Resources.Load<GameObject>( "Prefabs/ProjectedCircle" ) ) as GameObject;
+		// Each circle gets its own copy of the prefab's material, so the colours don't mix and the
+		// asset stays as it is.
+		projectedCircleInstance.GetComponent<Projector>().material = new Material( projectedCircleInstance.GetComponent<Projector>().material );
 		projectedCircleInstance.GetComponent<Projector>().material.color = highlightColor;
 		projectedCircleInstance.transform.parent = s_projectorContainer;
 		

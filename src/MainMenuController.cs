@@ -24,6 +24,10 @@ public class MainMenuController : MonoBehaviour {
         m_currentScreen = MenuScreen.MainMenu;
     }
 
+    private void OnDestroy() {
+        InputManager.OnActiveDeviceChanged -= InputManager_OnActiveDeviceChanged;
+    }
+
     private void InputManager_OnActiveDeviceChanged(InputDevice obj) {
         m_currInput = obj;
     }

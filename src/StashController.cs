@@ -96,6 +96,7 @@ public class StashController : MonoBehaviour {
 
 	void OnDestroy()
 	{
+		InputManager.OnActiveDeviceChanged -= InputManager_OnActiveDeviceChanged;
 		s_instance = null;
 	}
 
@@ -187,6 +188,10 @@ public class StashController : MonoBehaviour {
 		m_state = StashState.AutoBalanceInventory;
 		
 		
+		if (m_selectedPile != null)
+		{
+			m_selectedPile.highlight = false;
+		}
 		m_selectedPile = null;
 		m_selectedPileIdx = 0;
 		m_selectedPileType = StashPileType.Player;
@@ -399,7 +404,7 @@ public class StashController : MonoBehaviour {
 		m_piles[to][m_selectedPileIdx].amount += amount;
 		
 		if (m_state == StashState.PlayerControl)
-			AudioManager.PlayOneShot(null, m_takeCandyFromStashClip, 0.2f);
+			AudioManager.PlayOneShot(null, from == StashPileType.Player ? m_putCandyInStashClip : m_takeCandyFromStashClip, 0.2f);
 	}
 
 	private void MoveSelector(int x)

@@ -115,6 +115,7 @@ public class TradeController : MonoBehaviour
 
     private void OnDestroy()
     {
+        InputManager.OnActiveDeviceChanged -= InputManager_OnActiveDeviceChanged;
         s_instance = null;
     }
 
@@ -435,6 +436,8 @@ public class TradeController : MonoBehaviour
             m_npcFavouriteIndicator.transform.localPosition = new Vector3(0.37f, 0.681f, favouriteZOffset);
         }
 
+        if (m_selectedPile != null)
+            m_selectedPile.highlight = false;
         m_selectedPile = null;
         m_selectedPileIdx = 0;
         m_selectedPileType = TradePileType.Player;
@@ -608,7 +611,8 @@ public class TradeController : MonoBehaviour
 
     /// <summary>
     /// The move is clamped to what the source pile holds. An empty source moves 0 but still updates
-    /// the emotion and, during PlayerOffer, plays the add clip.
+    /// the emotion and, during PlayerOffer, plays the take clip when candy leaves an offer pile and
+    /// the add clip otherwise.
     /// </summary>
     void ShiftCandy(TradePileType from, TradePileType to, int desiredAmount)
     {
@@ -622,7 +626,8 @@ public class TradeController : MonoBehaviour
         m_piles[to][m_selectedPileIdx].amount += actualAmount;
 
         if (m_state == TradeState.PlayerOffer) {
-            AudioManager.PlayOneShot(audioSource, m_addCandyToPileClip, 1.0f);
+            bool fromOffer = (from == TradePileType.PlayerOffer || from == TradePileType.NPCOffer);
+            AudioManager.PlayOneShot(audioSource, fromOffer ? m_takeCandyFromPileClip : m_addCandyToPileClip, 1.0f);
         }
 
         // Every shift re-evaluates the mood, including the shifts the child makes during NPCOffer.

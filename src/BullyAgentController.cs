@@ -118,8 +118,11 @@ public class BullyAgentController : MonoBehaviour
 		}
 		else
 		{
-			// Each call pushes a state, so repeated level changes while not Paused grow the stack.
-			SetState (AgentState.Paused);
+			// Paused is pushed once, so a single return to the street pops it.
+			if (m_agentState != AgentState.Paused)
+			{
+				SetState (AgentState.Paused);
+			}
 			m_navMeshAgent.Stop();
 		}
 	}
@@ -216,11 +219,11 @@ public class BullyAgentController : MonoBehaviour
 			}
 		}
 		
-		// Arrival is accepted within 1.5 units of the stored point. It is also accepted when the
-		// remaining path, minus 1.5 agent radii, drops below the stopping distance. For example,
-		// radius 0.5 allows 0.75 beyond the stopping distance.
+		// Arrival is accepted within 1.5 units of the stored point. It is also accepted, once the
+		// path is ready, when the remaining path, minus 1.5 agent radii, drops below the stopping
+		// distance. For example, radius 0.5 allows 0.75 beyond the stopping distance.
 		if ((m_hasDestination && Vector3.Distance (transform.position, m_destination) <= 1.5f) ||
-			(m_navMeshAgent.remainingDistance - (m_navMeshAgent.radius * 1.5f) < m_navMeshAgent.stoppingDistance) || !m_hasDestination)
+			(!m_navMeshAgent.pathPending && m_navMeshAgent.remainingDistance - (m_navMeshAgent.radius * 1.5f) < m_navMeshAgent.stoppingDistance) || !m_hasDestination)
 		{
 			// Reached destination
 			ClearState();

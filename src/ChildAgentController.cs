@@ -303,7 +303,9 @@ public class ChildAgentController : ChildAgentBase {
             SetEmotionalState(ChildAgentBase.EmotionalState.Normal);
         }
         else {
-            SetState(ChildAgentController.AgentState.Paused);
+            if (m_agentState != AgentState.Paused) {
+                SetState(ChildAgentController.AgentState.Paused);
+            }
             m_navMeshAgent.Stop();
             m_navMeshAgent.enabled = false;
         }
@@ -380,7 +382,7 @@ public class ChildAgentController : ChildAgentBase {
         }
 
         // Have we finished moving to our destination?
-        if (m_navMeshAgent.remainingDistance - m_navMeshAgent.radius * 1.5f < m_navMeshAgent.stoppingDistance || navDestination == null) {
+        if ((!m_navMeshAgent.pathPending && m_navMeshAgent.remainingDistance - m_navMeshAgent.radius * 1.5f < m_navMeshAgent.stoppingDistance) || navDestination == null) {
             ClearState();
 
             m_navMeshAgent.Stop();
@@ -630,6 +632,7 @@ public class ChildAgentController : ChildAgentBase {
             candyManager.candies[(CandyType)i] = 0;
         }
 
+        m_idleAtStashTimer = 0.0f;
         ClearState();
     }
 
@@ -769,8 +772,7 @@ public class ChildAgentController : ChildAgentBase {
             DroppedCandy candy = col.gameObject.GetComponent<DroppedCandy>();
             if (candy != null) {
                 // Pickup the candy
-                candyManager.AddCandy(candy.candyType);
-                col.gameObject.SetActive(false);
+                PickupCandy(col.gameObject);
             }
         }
     }

@@ -3,8 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Collects debug lines from anywhere and shows them on a UI text; the buffer is static, so logging
-/// works even with no display present.
+/// Collects debug lines from anywhere and shows them on a UI text; lines are kept only while a
+/// display shows them.
 /// </summary>
 public class DebugDisplayController : MonoBehaviour {
     private static DebugDisplayController s_instance;
@@ -41,6 +41,9 @@ public class DebugDisplayController : MonoBehaviour {
 	}
 
     public static void Log(string message) {
+        if (s_instance == null || s_instance.debugText == null || !s_instance.debugText.enabled) {
+            return;
+        }
         s_logBuffer.AppendLine(message);
     }
 }

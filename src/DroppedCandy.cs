@@ -180,9 +180,9 @@ public class DroppedCandy : MonoBehaviour
 		
 		m_state = DroppedCandyState.FlyAway;
 		canCollect = false;
-        // Reset so each flight's acceleration starts from zero. m_currSpeed is only reset on
-        // landing after FlyOut.
+        // Reset so each flight starts at the fly speed and its acceleration from zero.
         accumulatedSpeed = 0;
+        m_currSpeed = m_flySpeed;
 
 	}
 	

@@ -601,6 +601,7 @@ public class GameController : MonoBehaviour
 
 	private void TutorialStateFinished()
 	{
+		m_tutorialTurboMode = false;
 		SetState(GameState.Street);
 		Time.timeScale = 1.0f;
 	}
@@ -926,7 +927,7 @@ public class GameController : MonoBehaviour
 			bullyExitPoint = m_tutorial_bullySpawnPoint;
 		}		
 
-		// Stays null if every bully is already active. The bully-cam updates then dereference it.
+		// Stays null if every bully is already active; the wave then has no bully to show.
 		m_bullyCamAgent = null;
 
 		foreach (BullyAgentController bully in bullies)
@@ -962,7 +963,7 @@ public class GameController : MonoBehaviour
 
 		// The tutorial drives the bully camera through its own tutorial states, so the game state
 		// stays Tutorial there.
-		if (CurrentState != GameState.Tutorial)
+		if (CurrentState != GameState.Tutorial && m_bullyCamAgent != null)
 		{
 			SetState(GameState.BullyCam);
 		}

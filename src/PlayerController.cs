@@ -139,6 +139,7 @@ public class PlayerController : MonoBehaviour {
 
 	void OnDestroy()
 	{
+		InputManager.OnActiveDeviceChanged -= InputManager_OnActiveDeviceChanged;
 		s_instance = null;
 	}
 	
@@ -250,9 +251,9 @@ public class PlayerController : MonoBehaviour {
 
 	void UpdateStateMoving()
 	{
-		// remainingDistance can read 0 before the path is computed, which would end the move on
-		// its first frame.
-		if (m_navMeshAgent.remainingDistance < m_navMeshAgent.stoppingDistance)
+		// remainingDistance can read 0 before the path is computed, so arrival is checked only
+		// once the path is ready.
+		if (!m_navMeshAgent.pathPending && m_navMeshAgent.remainingDistance < m_navMeshAgent.stoppingDistance)
 		{
 			m_navMeshAgent.Stop();
 

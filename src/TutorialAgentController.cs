@@ -217,8 +217,8 @@ public class TutorialAgentController : ChildAgentBase
     {
         if (GameController.CurrentState == GameController.GameState.Street)
         {
-            // Only pops Paused if it is on top; a second pause pushed by another level change
-            // needs a second Street change to unwind.
+            // Only pops Paused if it is on top; it is pushed once however many level changes
+            // came before.
             if (m_agentState == AgentState.Paused)
             {
                 ClearState();
@@ -251,7 +251,8 @@ public class TutorialAgentController : ChildAgentBase
 
             SetEmotionalState(EmotionalState.Normal);
 
-            SetState(AgentState.Paused);
+            if (m_agentState != AgentState.Paused)
+                SetState(AgentState.Paused);
 
             // Stop is only valid on an enabled agent, hence the check before disabling it.
             if (m_navMeshAgent.enabled)
@@ -261,7 +262,8 @@ public class TutorialAgentController : ChildAgentBase
         }
         else
         {
-            SetState(AgentState.Paused);
+            if (m_agentState != AgentState.Paused)
+                SetState(AgentState.Paused);
 
             if (m_navMeshAgent.enabled)
                 m_navMeshAgent.Stop();
@@ -329,7 +331,7 @@ public class TutorialAgentController : ChildAgentBase
 
         // Arrival allows 1.5 agent radii of slack, so the agent stops short of solid targets like
         // doors.
-        if (m_navMeshAgent.remainingDistance - m_navMeshAgent.radius * 1.5f < m_navMeshAgent.stoppingDistance
+        if ((!m_navMeshAgent.pathPending && m_navMeshAgent.remainingDistance - m_navMeshAgent.radius * 1.5f < m_navMeshAgent.stoppingDistance)
             || navDestination == null)
         {
             ClearState();
@@ -587,6 +589,7 @@ public class TutorialAgentController : ChildAgentBase
             candyManager.candies[(CandyType)i] = 0;
         }
 
+        m_idleAtStashTimer = 0f;
         ClearState();
     }
 

@@ -517,6 +517,7 @@ public class JobTests
 		DebugDisplayController.Log("hello");
 		Runner.Frames(Runner.FrameTime);
 		Assert.Contains("hello", text.text);
+		Assert.True(text.text.Split("Game State").Length <= 2, "lines logged while the text was hidden are shown");
 		Runner.Frames(Runner.FrameTime);
 		Assert.Contains("Game State = Street", text.text);
 		Assert.DoesNotContain("hello", text.text);

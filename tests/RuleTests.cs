@@ -107,6 +107,26 @@ public class RuleTests
 	}
 
 	/// <summary>
+	/// A bagged candy goes back to the pool; reused, it flies to the bag as it did the first time.
+	/// </summary>
+	[Fact]
+	public void PooledCandyFliesAgainAsTheFirstTime()
+	{
+		Play.Street();
+		PlayerController.Instance.transform.position = new Vector3(85, 0, -10);
+		int[] frames = new int[2];
+		DroppedCandy first = Play.Drop(CandyType.Lollipop);
+		for (int flight = 0; flight < 2; flight++)
+		{
+			if (flight == 1)
+				Assert.Same(first, Play.Drop(CandyType.Lollipop));
+			for (; frames[flight] < 600 && first.gameObject.activeSelf; frames[flight]++)
+				Runner.Frames(0);
+		}
+		Assert.InRange(frames[1], frames[0] - 1, frames[0] + 1);
+	}
+
+	/// <summary>
 	/// Rush from 10, crash on reaching 15 with vomiting for vomitDuration, and a candy eaten during
 	/// recovery crashes again.
 	/// </summary>
@@ -403,6 +423,39 @@ public class RuleTests
 			Assert.Equal(GameController.GameState.Street, GameController.CurrentState);
 			Assert.Equal(0, Waves(1));
 		}
+
+		// With every bully already out, a wave has none to show and the street goes on.
+		foreach (BullyAgentController bully in game.bullies)
+			bully.gameObject.SetActive(true);
+		Play.Get<Dictionary<float, bool>>(game, "m_bullyIntervals")[0.75f] = false;
+		Assert.Equal(0, Waves(0.2f));
+		Assert.Equal(GameController.GameState.Street, GameController.CurrentState);
+	}
+
+	/// <summary>
+	/// Two level changes off the street in a row pause an agent once, so one return to the street
+	/// sets it going again: the tutorial child, a street child and a bully.
+	/// </summary>
+	[Fact]
+	public void AgentsPausedByTwoLevelChangesGoOnAfterOneReturnToTheStreet()
+	{
+		Play.Level();
+		TutorialAgentController tutorialChild = GameController.instance.m_tutorialAgent;
+		GameController.SetState(GameController.GameState.TutorialTrade);
+		GameController.SetState(GameController.GameState.Tutorial);
+		GameController.SetState(GameController.GameState.Street);
+		Assert.NotEqual(TutorialAgentController.AgentState.Paused, tutorialChild.m_agentState);
+
+		Play.Street();
+		Runner.Frames(1.1f);
+		ChildAgentController child = System.Array.Find(GameController.instance.childAgents, c => c.gameObject.activeSelf);
+		BullyAgentController bully = GameController.instance.bullies[0];
+		bully.gameObject.SetActive(true);
+		GameController.SetState(GameController.GameState.Trade);
+		GameController.SetState(GameController.GameState.Stash);
+		GameController.SetState(GameController.GameState.Street);
+		Assert.NotEqual(ChildAgentController.AgentState.Paused, child.m_agentState);
+		Assert.NotEqual(BullyAgentController.AgentState.Paused, bully.m_agentState);
 	}
 
 	/// <summary>

@@ -39,6 +39,11 @@ namespace UnityEngine
 
 		public float remainingDistance { get { return Vector3.Distance(transform.position, destination); } }
 
+		/// <summary>
+		/// SetDestination sets the straight path at once, so no path is ever pending.
+		/// </summary>
+		public bool pathPending { get { return false; } }
+
 		public Vector3 desiredVelocity { get { return m_velocity; } }
 
 		internal void Move(float dt)

@@ -114,16 +114,17 @@ public class RuleTests
 	{
 		Play.Street();
 		PlayerController.Instance.transform.position = new Vector3(85, 0, -10);
-		int[] frames = new int[2];
-		DroppedCandy first = Play.Drop(CandyType.Lollipop);
-		for (int flight = 0; flight < 2; flight++)
+		DroppedCandy candy = Play.Drop(CandyType.Lollipop);
+		int Flight()
 		{
-			if (flight == 1)
-				Assert.Same(first, Play.Drop(CandyType.Lollipop));
-			for (; frames[flight] < 600 && first.gameObject.activeSelf; frames[flight]++)
+			int frames = 0;
+			for (; frames < 600 && candy.gameObject.activeSelf; frames++)
 				Runner.Frames(0);
+			return frames;
 		}
-		Assert.InRange(frames[1], frames[0] - 1, frames[0] + 1);
+		int first = Flight();
+		Assert.Same(candy, Play.Drop(CandyType.Lollipop));
+		Assert.InRange(Flight(), first - 1, first + 1);
 	}
 
 	/// <summary>

@@ -51,9 +51,9 @@ public class CharacterCandyManager
 	{
 		// Fills with the values 0 to 4, then a Fisher-Yates shuffle gives a uniformly random
 		// order. Range's upper bound is exclusive, so j is in 0..i.
-		candyPriority = new CandyType[5];
+		candyPriority = new CandyType[(int)CandyType.Count];
 		
-		for( int i = 0; i < 5; i++ )
+		for( int i = 0; i < (int)CandyType.Count; i++ )
 		{
 			candyPriority[i] = ( CandyType ) i;
 		}
@@ -80,12 +80,12 @@ public class CharacterCandyManager
 	public int FreeSpace()
 	{
 		// Goes negative if BulkAddCandy has pushed the bag total past 25.
-		return 25 - BagCount();
+		return GameController.MaxInventory - BagCount();
 	}
 	
 	public bool AddCandy( CandyType candyType )
 	{
-		if( BagCount() < 25 )
+		if( BagCount() < GameController.MaxInventory )
 		{
 			candies[candyType]++;
 			return true;
@@ -101,10 +101,10 @@ public class CharacterCandyManager
 	public int BulkAddCandy( CandyType candyType, int amount )
 	{
 		candies[candyType] += amount;
-		if( candies[candyType] > 25 )
+		if( candies[candyType] > GameController.MaxInventory )
 		{
-			int extra = candies[candyType] - 25;
-			candies[candyType] = 25;
+			int extra = candies[candyType] - GameController.MaxInventory;
+			candies[candyType] = GameController.MaxInventory;
 			return extra;	
 		}
 		return 0;

@@ -626,8 +626,7 @@ public class ChildAgentController : ChildAgentBase {
             m_stashLocation.candyManager.candies[candyManager.Favourite] = 0;
         }
 
-        // Assumes five candy types indexed 0 to 4.
-        for (int i = 0; i < 5; ++i) {
+        for (int i = 0; i < (int)CandyType.Count; ++i) {
             m_stashLocation.candyManager.candies[(CandyType)i] += candyManager.candies[(CandyType)i];
             candyManager.candies[(CandyType)i] = 0;
         }
@@ -675,7 +674,7 @@ public class ChildAgentController : ChildAgentBase {
 
         // If we have any candy left after waiting, drop candy on the ground until we have nothing left
         if (candyManager.BagCount() > 0) {
-            for (int i = 0; i < 5; ++i) {
+            for (int i = 0; i < (int)CandyType.Count; ++i) {
                 CandyType type = (CandyType)i;
                 if (candyManager.candies[type] > 0) {
                     GameObject candy = DroppedCandy.Spawn(type, transform.position + Vector3.up * 0.5f).gameObject;

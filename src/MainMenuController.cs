@@ -16,7 +16,7 @@ public class MainMenuController : MonoBehaviour {
     private InputDevice m_currInput;
 
     public enum MenuScreen { MainMenu, Instructions, Credits }
-    private MenuScreen m_currentScreen = 0;
+    private MenuScreen m_currentScreen = MenuScreen.MainMenu;
 
     private void Start() {
         m_currInput = InputManager.ActiveDevice;
@@ -52,7 +52,7 @@ public class MainMenuController : MonoBehaviour {
 
     void Update() {
         if (m_currInput.Action2.WasPressed && m_currentScreen != MenuScreen.MainMenu) {
-            m_currentScreen = 0;
+            m_currentScreen = MenuScreen.MainMenu;
         } else if (m_currentScreen == MenuScreen.MainMenu) {
             if (m_currInput.Action1.WasPressed) {
                 menuItems[m_selectedMenuItem].onClick.Invoke();

@@ -140,7 +140,7 @@ public class TradeController : MonoBehaviour
         // There is one slot per candy index, from 0 to 4, so a pile's position is set by its candy
         // type and not by its order in the hierarchy. A type with no pile under objName leaves its
         // slot null.
-        CandyPile[] pilesInterwine = new CandyPile[5];
+        CandyPile[] pilesInterwine = new CandyPile[(int)CandyType.Count];
 
         var allPile = transform.parent.Find(objName).GetComponentsInChildren<CandyPile>();
 
@@ -644,7 +644,7 @@ public class TradeController : MonoBehaviour
             m_selectedPileType = (m_selectedPileType == TradePileType.Player) ? TradePileType.NPC : TradePileType.Player;
         }
         else {
-            m_selectedPileIdx = Mathf.Clamp(m_selectedPileIdx + x, 0, 4);
+            m_selectedPileIdx = Mathf.Clamp(m_selectedPileIdx + x, 0, (int)CandyType.Count - 1);
         }
 
         SelectPile();

@@ -95,7 +95,7 @@ public class TreehouseController : MonoBehaviour
 
         // Every type from 0 to 4 must appear in at least one house, because the lookup does not
         // check for missing keys.
-        for (int i = 0; i < 5; ++i)
+        for (int i = 0; i < (int)CandyType.Count; ++i)
         {
             CandyType candyType = (CandyType)i;
             // Rarer candy keeps more of its base price. A 25% share of all house candy gives

@@ -302,7 +302,7 @@ public class BullyAgentController : MonoBehaviour
 		}
 	}
 	
-	bool InLineOfSight (GameObject gameObject)
+	bool InLineOfSight (GameObject target)
 	{
 		if (!m_useLoS)
 		{
@@ -312,9 +312,9 @@ public class BullyAgentController : MonoBehaviour
 		RaycastHit hitInfo;
 		// Visible only if the first collider hit on the line belongs to the target itself. Hitting
 		// a child collider of the target counts as blocked.
-		if (Physics.Linecast (transform.position, gameObject.transform.position, out hitInfo))
+		if (Physics.Linecast (transform.position, target.transform.position, out hitInfo))
 		{
-			if (hitInfo.transform.gameObject == gameObject)
+			if (hitInfo.transform.gameObject == target)
 			{
 				return true;
 			}

@@ -697,7 +697,7 @@ public class ChildAgentController : ChildAgentBase {
             // Go somewhere safe - a house
             m_bulliedTimer = 15.0f;
             foreach (HouseController house in GameController.instance.houses) {
-                // Despite the name, this picks the furthest house, to get away from the bullies.
+                // This picks the furthest house, to get away from the bullies.
                 if (m_bulliedSafePoint == null || (Vector3.Distance(house.transform.position, transform.position) > Vector3.Distance(m_bulliedSafePoint.transform.position, transform.position))) {
                     m_bulliedSafePoint = house.gameObject;
                 }
@@ -800,19 +800,17 @@ public class ChildAgentController : ChildAgentBase {
 
         // Get interactable based off priority
         InteractableObject nearestInteractable = null;
-        float minSqrDistance = float.PositiveInfinity;
+        float minDistance = float.PositiveInfinity;
         foreach (InteractableObjectType type in interactablePriority) {
             foreach (InteractableObject interactable in interactables) {
                 if (interactable.interactableType != type) {
                     continue;
                 }
 
-                // This is a plain distance despite its name; it is only compared, so the ordering
-                // is the same.
-                float sqrDist = Vector3.Distance(interactable.transform.position, transform.position);
-                if (nearestInteractable == null || sqrDist < minSqrDistance) {
+                float distance = Vector3.Distance(interactable.transform.position, transform.position);
+                if (nearestInteractable == null || distance < minDistance) {
                     nearestInteractable = interactable;
-                    minSqrDistance = sqrDist;
+                    minDistance = distance;
                 }
             }
 

@@ -915,11 +915,11 @@ public class GameController : MonoBehaviour
 
 	private void SpawnBullies()
 	{
-		int trigger = UnityEngine.Random.Range(0, bullySpawnPoints.Length);
-		GameObject bullySpawnPoint = bullySpawnPoints[trigger];
+		int spawnPointIndex = UnityEngine.Random.Range(0, bullySpawnPoints.Length);
+		GameObject bullySpawnPoint = bullySpawnPoints[spawnPointIndex];
 		// The exit is the other end of a two-point route: index 0 exits at index 1 and every other
 		// index exits at 0. This needs at least two bully spawn points whenever index 0 is rolled.
-		GameObject bullyExitPoint = bullySpawnPoints[trigger == 0 ? 1 : 0];
+		GameObject bullyExitPoint = bullySpawnPoints[spawnPointIndex == 0 ? 1 : 0];
 
 		if (CurrentState == GameState.Tutorial)
 		{

@@ -7,7 +7,7 @@ public class HouseController : MonoBehaviour {
     /// Per-kind ranges fed to Random.Range(int,int), whose upper bound is exclusive: Snake stock is
     /// 160..169 and a single Snake handout scales with 1 per child only.
     /// </summary>
-    private static readonly Dictionary<CandyType, CandyLimitation> m_candyLimitations = new Dictionary<CandyType, CandyLimitation>(CandyTypeEqualityComparer.Default) {
+    private static readonly Dictionary<CandyType, CandyLimitation> s_candyLimitations = new Dictionary<CandyType, CandyLimitation>(CandyTypeEqualityComparer.Default) {
         { CandyType.Snake, new CandyLimitation(160, 170, 1, 2) },
         { CandyType.Jawbreaker, new CandyLimitation(80, 90, 2, 4) },
         { CandyType.ChocolateBar, new CandyLimitation(100, 110, 5, 7) },
@@ -91,15 +91,15 @@ public class HouseController : MonoBehaviour {
     private void InitializeCandyData() {
         if (useRandomCandyType) {
             candyType = GameController.GetRandomCandyType();
-            candyAmount = Random.Range(m_candyLimitations[candyType].minHouseCandy, m_candyLimitations[candyType].maxHouseCandy);
-            minHandout = m_candyLimitations[candyType].minHandout;
-            maxHandout = m_candyLimitations[candyType].maxHandout;
+            candyAmount = Random.Range(s_candyLimitations[candyType].minHouseCandy, s_candyLimitations[candyType].maxHouseCandy);
+            minHandout = s_candyLimitations[candyType].minHandout;
+            maxHandout = s_candyLimitations[candyType].maxHandout;
         } else {
             // With a fixed kind, any field left at zero or below falls back to the table for that
             // kind.
-            if (candyAmount <= 0) { candyAmount = Random.Range(m_candyLimitations[candyType].minHouseCandy, m_candyLimitations[candyType].maxHouseCandy); }
-            if (minHandout <= 0) { minHandout = m_candyLimitations[candyType].minHandout; }
-            if (maxHandout <= 0) { maxHandout = m_candyLimitations[candyType].maxHandout; }
+            if (candyAmount <= 0) { candyAmount = Random.Range(s_candyLimitations[candyType].minHouseCandy, s_candyLimitations[candyType].maxHouseCandy); }
+            if (minHandout <= 0) { minHandout = s_candyLimitations[candyType].minHandout; }
+            if (maxHandout <= 0) { maxHandout = s_candyLimitations[candyType].maxHandout; }
         }
         candyColor = GameController.GetCandyColor(candyType);
     }

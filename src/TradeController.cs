@@ -140,18 +140,18 @@ public class TradeController : MonoBehaviour
         // There is one slot per candy index, from 0 to 4, so a pile's position is set by its candy
         // type and not by its order in the hierarchy. A type with no pile under objName leaves its
         // slot null.
-        CandyPile[] pilesInterwine = new CandyPile[(int)CandyType.Count];
+        CandyPile[] orderedPiles = new CandyPile[(int)CandyType.Count];
 
-        var allPile = transform.parent.Find(objName).GetComponentsInChildren<CandyPile>();
+        var allPiles = transform.parent.Find(objName).GetComponentsInChildren<CandyPile>();
 
-        foreach (var item in allPile)
+        foreach (var item in allPiles)
         {
             // All four pile groups use the same index for the same candy type. ShiftCandy relies
             // on this to move candy between matching piles with a single index.
-            pilesInterwine[CandyPile.GetCandyIndex(item.candyType)] = item;
+            orderedPiles[CandyPile.GetCandyIndex(item.candyType)] = item;
         }
 
-        return pilesInterwine;
+        return orderedPiles;
     }
 
     public void SetupTable(ChildAgentBase npcController)

@@ -686,16 +686,16 @@ public class TutorialAgentController : ChildAgentBase
 
     void FixedUpdate()
     {
-        float forwardmull = Vector3.Project(m_navMeshAgent.desiredVelocity, transform.forward).magnitude;
+        float forwardSpeed = Vector3.Project(m_navMeshAgent.desiredVelocity, transform.forward).magnitude;
         // Blend value 0.5 walks and 1 runs, regardless of actual speed.
-        float v = forwardmull > 0 ? (m_runAnim ? 1f : 0.5f) : 0f;
+        float v = forwardSpeed > 0 ? (m_runAnim ? 1f : 0.5f) : 0f;
 
         m_animator.SetFloat("Forward", v, 0.1f, Time.deltaTime);
         m_animator.SetFloat("Turn", 0, 0.1f, Time.deltaTime);
         m_animator.SetBool("Crouch", false);
         m_animator.SetBool("OnGround", true);
 
-        bool moving = (forwardmull > 0);
+        bool moving = (forwardSpeed > 0);
         if (moving)
         {
             m_animator.speed = m_animSpeedMultiplier;

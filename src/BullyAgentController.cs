@@ -195,9 +195,7 @@ public class BullyAgentController : MonoBehaviour
 		if (m_canAttack && m_targetsHit < m_targetQuota && m_target == null)
 		{
 			// find closest potential target and start attacking
-			ChildAgentController[] childAgents;
-			childAgents = GameController.instance.childAgents;
-			foreach (ChildAgentController child in childAgents)
+			foreach (ChildAgentController child in GameController.instance.childAgents)
 			{
 				// bypass target checking if inactive or no candy
 				if (!child.gameObject.activeSelf || m_invalidTargets.Contains (child.gameObject) || child.candyManager.BagCount() == 0)
@@ -240,11 +238,7 @@ public class BullyAgentController : MonoBehaviour
 					gameObject.SetActive (false);
 				}
 			}
-			
-			return;
 		}
-		
-		return;
 	}
 	
 	public void SetTarget (GameObject agent)
@@ -345,15 +339,13 @@ public class BullyAgentController : MonoBehaviour
 		if (velocity.magnitude > 0)
 		{
 			m_animator.speed = m_animSpeedMultiplier;
-			{
-				// Falls back to the walk clip when no run clip is assigned.
-				AudioClip currentFootstepsClip = run && m_runClip ? m_runClip : m_walkClip;
+			// Falls back to the walk clip when no run clip is assigned.
+			AudioClip currentFootstepsClip = run && m_runClip ? m_runClip : m_walkClip;
 
-				m_footstepsAudioSource.clip = currentFootstepsClip;
-				if (!m_footstepsAudioSource.isPlaying)
-				{
-					m_footstepsAudioSource.Play();
-				}
+			m_footstepsAudioSource.clip = currentFootstepsClip;
+			if (!m_footstepsAudioSource.isPlaying)
+			{
+				m_footstepsAudioSource.Play();
 			}
 		}
 		else

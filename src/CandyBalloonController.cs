@@ -80,7 +80,7 @@ public class CandyBalloonController : MonoBehaviour
 		
 		// re-calculate the position which is linearly interpolated across the range of prices; with
 		// every price equal the range is empty and the balloon sits at minHeight
-		float tradePricePerc = (float)(tradePrice - TreehouseController.instance.lowestCandyPrice) / Mathf.Max(1.0f, (float)(TreehouseController.instance.highestCandyPrice - TreehouseController.instance.lowestCandyPrice));
+		float tradePricePerc = (tradePrice - TreehouseController.instance.lowestCandyPrice) / Mathf.Max(1.0f, TreehouseController.instance.highestCandyPrice - TreehouseController.instance.lowestCandyPrice);
 		
 		// With min 0 and max 7, a price halfway across the range gives a y of 3.5.
 		float yPos = ((maxHeight - minHeight) * tradePricePerc) + minHeight;

@@ -53,12 +53,10 @@ public class Heart : MonoBehaviour {
         }
         else if (Camera.main != null)
         {
-            {
-                // Looks at the point mirrored away from the camera so the quad's front faces the
-                // camera.
-                transform.LookAt(2 * transform.position - Camera.main.transform.position);
-                m_candyTransform.LookAt(2 * m_candyTransform.position - Camera.main.transform.position);
-            }
+            // Looks at the point mirrored away from the camera so the quad's front faces the
+            // camera.
+            transform.LookAt(2 * transform.position - Camera.main.transform.position);
+            m_candyTransform.LookAt(2 * m_candyTransform.position - Camera.main.transform.position);
         }
     }
 }

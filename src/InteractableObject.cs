@@ -53,7 +53,7 @@ public class InteractableObject : MonoBehaviour {
 			
 		}
 		
-		GameObject projectedCircleInstance = GameObject.Instantiate( Resources.Load<GameObject>( "Prefabs/ProjectedCircle" ) ) as GameObject;
+		GameObject projectedCircleInstance = GameObject.Instantiate( Resources.Load<GameObject>( "Prefabs/ProjectedCircle" ) );
 		// Each circle gets its own copy of the prefab's material, so the colours don't mix and the
 		// asset stays as it is.
 		projectedCircleInstance.GetComponent<Projector>().material = new Material( projectedCircleInstance.GetComponent<Projector>().material );

@@ -635,8 +635,7 @@ public class PlayerController : MonoBehaviour {
 			if (io == null)
 				continue;
 
-			// GetComponent is called again here; io could be added directly.
-			interactableObjects.Add(hitColliders[i].GetComponent<InteractableObject>());
+			interactableObjects.Add(io);
 		}
 
 		if(interactableObjects.Count == 0)

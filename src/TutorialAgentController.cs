@@ -745,7 +745,7 @@ public class TutorialAgentController : ChildAgentBase
             if (interactable == null)
                 continue;
 
-            interactables.Add(col.GetComponent<InteractableObject>());
+            interactables.Add(interactable);
         }
 
         if (interactables.Count == 0)

@@ -28,16 +28,16 @@ public class StashEntrance : MonoBehaviour
 	/// </summary>
 	void Interact( GameObject character )
 	{
-		string name;
+		string characterName;
 		if( character.tag == "Player" )
 		{
 			PlayerController player = character.GetComponent<PlayerController>();
-			name = player.name;
+			characterName = player.name;
 		}
 		else if( character.tag == "ChildNPC" )
 		{
 			ChildAgentController childAgent = character.GetComponent<ChildAgentController>();
-			name = childAgent.name;
+			characterName = childAgent.name;
 		}
         else
         {
@@ -45,6 +45,6 @@ public class StashEntrance : MonoBehaviour
         }
 		
 		character.SendMessage( "EnterStash", gameObject, SendMessageOptions.DontRequireReceiver );
-		Debug.Log( name + " attempting to enter stash (" + gameObject.name +  ") at " + gameObject.transform.position.x + "," + gameObject.transform.position.y + "," + gameObject.transform.position.z );
+		Debug.Log( characterName + " attempting to enter stash (" + gameObject.name +  ") at " + gameObject.transform.position.x + "," + gameObject.transform.position.y + "," + gameObject.transform.position.z );
 	}
 }

@@ -180,7 +180,7 @@ public class TreehouseController : MonoBehaviour
     public static void PerformTrade(CandyPile[] playerOffer, CandyPile[] npcOffer)
     {
         Dictionary<CandyType, CandyInfo> playerTradeInfo = new Dictionary<CandyType, CandyInfo>(CandyTypeEqualityComparer.Default);
-        Dictionary<CandyType, CandyInfo> houseTradeInfo = new Dictionary<CandyType, CandyInfo>(CandyTypeEqualityComparer.Default);
+        Dictionary<CandyType, CandyInfo> npcTradeInfo = new Dictionary<CandyType, CandyInfo>(CandyTypeEqualityComparer.Default);
 
         int playerTradeAmount = 0;
         foreach (var pile in playerOffer) {
@@ -198,28 +198,28 @@ public class TreehouseController : MonoBehaviour
             info.pct = info.amount / (float)playerTradeAmount;
         }
 
-        int houseTradeAmount = 0;
+        int npcTradeAmount = 0;
         foreach (var pile in npcOffer)
         {
-            houseTradeInfo.Add(pile.candyType, new CandyInfo
+            npcTradeInfo.Add(pile.candyType, new CandyInfo
             {
                 amount = pile.amount,
                 expectedPrice = s_instance.m_candyPrices[pile.candyType],
                 totalAmount = s_instance.m_candyAmounts[pile.candyType]
             });
-            houseTradeAmount += pile.amount;
+            npcTradeAmount += pile.amount;
         }
 
-        foreach (var info in houseTradeInfo.Values)
+        foreach (var info in npcTradeInfo.Values)
         {
-            info.pct = info.amount / (float)houseTradeAmount;
+            info.pct = info.amount / (float)npcTradeAmount;
         }
 
         foreach( var info in playerTradeInfo.Values )
         {
 	        // This simplifies to the other side's count divided by this side's count. It compares
 	        // candy counts, not prices. For example, giving 4 candies for 2 gives 0.5 per candy.
-	        info.actualPrice = houseTradeAmount * info.pct / info.amount;
+	        info.actualPrice = npcTradeAmount * info.pct / info.amount;
             // A trade under 10% of the type's house stock still counts as 10%. So newPrice = 0.1 ×
             // actual + 0.9 × expected.
             if( info.amount / (float)info.totalAmount < 0.10f )
@@ -236,7 +236,7 @@ public class TreehouseController : MonoBehaviour
             }
         }
 
-        foreach( var info in houseTradeInfo.Values )
+        foreach( var info in npcTradeInfo.Values )
         {
             info.actualPrice = playerTradeAmount * info.pct / info.amount;
 
@@ -251,7 +251,7 @@ public class TreehouseController : MonoBehaviour
         }
 
         s_instance.AddTradeToUpdateQueue(playerTradeInfo);
-        s_instance.AddTradeToUpdateQueue(houseTradeInfo);
+        s_instance.AddTradeToUpdateQueue(npcTradeInfo);
     }
 
     private void AddTradeToUpdateQueue(Dictionary<CandyType, CandyInfo> tradeInfo)
